@@ -322,9 +322,9 @@ namespace ConsAppl_SCDE
                     if (c == 0) A11[r, c] = dr * S;
                     else
                     {
-                        // Columns 4, 6 and 8 get a negative weight to carry the alternating signs
-                        // of the harmonic terms; column 0 is handled above without the factor 2.
-                        double k = (c > 2 && c % 2 == 0) ? -dr : dr;
+                        // The signs of columns 4, 6 and 8 are already carried by sg in v; column
+                        // 0 is handled above without the factor 2.
+                        double k = dr;
                         // Column 2 and row 8 belong to the second winding, so they carry the kw
                         // weighting in addition to the factor 2.
                         if (c == 2 || r == 8) A11[r, c] = k * 2 * kw * S;
