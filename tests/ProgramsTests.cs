@@ -14,13 +14,18 @@ namespace ConsAppl_Tests
         // Starts the program's Main in the folder, with empty standard input, and returns result.txt.
         static string Run(string assembly, string folder)
         {
+            return Run(() => Assembly.Load(assembly).EntryPoint.Invoke(null, null), folder);
+        }
+
+        static string Run(Action program, string folder)
+        {
             string before = Directory.GetCurrentDirectory();
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Console.SetIn(new StringReader(""));
             Directory.SetCurrentDirectory(folder);
             try
             {
-                Assembly.Load(assembly).EntryPoint.Invoke(null, null);
+                program();
             }
             finally
             {
@@ -32,6 +37,19 @@ namespace ConsAppl_Tests
         static string Run(string assembly)
         {
             return Run(assembly, Directory.CreateTempSubdirectory().FullName);
+        }
+
+        // Calls SCDE of the program's DecisionSCDE with other settings than Main's, after SinCos where it has one.
+        static string Scde(string assembly, string type, params object[] args)
+        {
+            return Run(() =>
+            {
+                Type t = Assembly.Load(assembly).GetType(type, true);
+                object d = Activator.CreateInstance(t, true);
+                const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                t.GetMethod("SinCos", flags)?.Invoke(d, null);
+                t.GetMethod("SCDE", flags).Invoke(d, args);
+            }, Directory.CreateTempSubdirectory().FullName);
         }
 
         static void Near(double expected, string printed, double tolerance)
@@ -81,6 +99,17 @@ namespace ConsAppl_Tests
         }
 
         [Fact]
+        public void OscillatorEndsAtOneSecondAfterRejectedLastStep()
+        {
+            // With these settings the shortened last step is rejected once.
+            string[] lines = Scde("ConsApplSCDE2", "ConsAppl_SCDE_2.DecisionSCDE",
+                new double[] { 0, 1, 0.089, 1e-5 }, new double[] { 10, 0 }, 2).Split('\n');
+            string[] row = Fields(lines.Last(l => l.Contains('\t')));
+            Assert.Equal("1", row[0]);
+            Near(0.0139, row[2], 0.0003);
+        }
+
+        [Fact]
         public void MagneticCircuitSweepsB1()
         {
             string[][] rows = Run("ConsApplSCDE").Split('\n').Where(l => l.Trim() != "").Select(Fields).ToArray();
@@ -92,6 +121,16 @@ namespace ConsAppl_Tests
             Near(1.57, last[8], 0.03);
             Near(1.058, last[10], 0.003);
             Near(0.376, last[12], 0.003);
+        }
+
+        [Fact]
+        public void MagneticCircuitWritesTheEndOfEachRun()
+        {
+            // Steps of 0.1 sum to 1 only up to rounding; with steps of 0.5 the shortened last step is rejected once.
+            Near(2.57, Fields(Scde("ConsApplSCDE", "ConsAppl_SCDE.DecisionSCDE",
+                new double[] { 0, 1, 0.1, 1e-4 }, new double[9], 1.0, 0.0, 0.0, 9))[4], 0.005);
+            Near(6.96, Fields(Scde("ConsApplSCDE", "ConsAppl_SCDE.DecisionSCDE",
+                new double[] { 0, 1, 0.5, 1e-5 }, new double[9], 2.0, 0.0, 0.0, 9))[4], 0.005);
         }
 
         [Fact]

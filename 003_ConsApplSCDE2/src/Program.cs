@@ -136,6 +136,7 @@ namespace ConsAppl_SCDE_2
                     t -= h;
                     for (i = 0; i < n; i++) Yi[i] = w[i];
                     h = h * 0.5;
+                    ITEST = 1;
                 }
                 else
                 {
@@ -144,6 +145,7 @@ namespace ConsAppl_SCDE_2
                     if (NH == n)
                         h = h + h;
                     if (h > p[2]) h = p[2];
+                    if (ITEST == 2) t = t1;
                     OUTP(Yi, p, t, n);
                     for (i = 0; i < n; i++) w[i] = Yi[i];
                     if (ITEST == 2) break;
@@ -207,9 +209,8 @@ namespace ConsAppl_SCDE_2
             sW.WriteLine(
                 "{0:#.######}  \t{1:#.####}  \t{2:#.####}",
                 t, y[0], y[1]);
-            // The footer relies on t hitting exactly 1.0 in floating point, which holds only if
-            // the accumulated sum lands there.
-            if (t == 1.0)
+            // The footer follows the last step, whose t is set to the end time p[1].
+            if (t == p[1])
             {
                 sW.WriteLine(
              " --------------------------------------------------------");

@@ -193,13 +193,14 @@ namespace ConsAppl_SCDE
                 // Step rejected: time and state are rolled back to the start of the step and the
                 // step is halved; w[] is not touched, so the retry starts from the last accepted
                 // point.
-                if (i6 == 1) { time = time - dv; for (i4 = 0; i4 < n; i4++) state[i4] = w[i4]; dv = 0.5 * dv; }
+                if (i6 == 1) { time = time - dv; for (i4 = 0; i4 < n; i4++) state[i4] = w[i4]; dv = 0.5 * dv; Fl = 1; }
                 else
                 {
                     // The step doubles only when every one of the n equations is below 0.05 * e3,
                     // and it is never allowed above the initial step p[2].
                     if (ds == n) dv = dv + dv;
                     if (dv > p[2]) dv = p[2];
+                    if (Fl == 2) time = tEnd;
                     OUTP(state, p, time, B1, F0a, F0i, n);
                     for (i4 = 0; i4 < n; i4++) w[i4] = state[i4];
                     if (Fl == 2) break;
@@ -228,8 +229,8 @@ namespace ConsAppl_SCDE
             FileStream f3 = new FileStream("result.txt", FileMode.Append);
             StreamWriter f4 = new StreamWriter(f3);
 
-            // Only the state at exactly t == 1 is written, so one line per run is appended; this
-            // relies on the end-of-interval step landing exactly on tEnd = 1.
+            // Only the state at t == 1 is written, so one line per run is appended; SCDE sets the
+            // time of the last step to tEnd = 1.
             if (t == 1)
             {
                 f4.Write("\n\t{0} \t{1:F2}  \t{2}  \t{3}  \t{4:F2} \t{5:F2} \t{6:F2}  \t{7:F2} \t{8:F2}  \t{9:F3} \t{10:F3} \t{11:F3} \t{12:F3}",
