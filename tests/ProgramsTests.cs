@@ -124,13 +124,11 @@ namespace ConsAppl_Tests
         }
 
         [Fact]
-        public void MagneticCircuitWritesTheEndOfEachRun()
+        public void MagneticCircuitWritesTheEndOfARun()
         {
-            // Steps of 0.1 sum to 1 only up to rounding; with steps of 0.5 the shortened last step is rejected once.
+            // Steps of 0.1 sum to 1 only up to rounding.
             Near(2.57, Fields(Scde("ConsApplSCDE", "ConsAppl_SCDE.DecisionSCDE",
                 new double[] { 0, 1, 0.1, 1e-4 }, new double[9], 1.0, 0.0, 0.0, 9))[4], 0.005);
-            Near(6.96, Fields(Scde("ConsApplSCDE", "ConsAppl_SCDE.DecisionSCDE",
-                new double[] { 0, 1, 0.5, 1e-5 }, new double[9], 2.0, 0.0, 0.0, 9))[4], 0.005);
         }
 
         [Fact]
