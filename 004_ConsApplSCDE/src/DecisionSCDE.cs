@@ -325,11 +325,10 @@ namespace ConsAppl_SCDE
                     {
                         // The signs of columns 4, 6 and 8 are already carried by sg in v; column
                         // 0 is handled above without the factor 2.
-                        double k = dr;
                         // Column 2 and row 8 belong to the second winding, so they carry the kw
                         // weighting in addition to the factor 2.
-                        if (c == 2 || r == 8) A11[r, c] = k * 2 * kw * S;
-                        else A11[r, c] = k * 2 * S;
+                        if (c == 2 || r == 8) A11[r, c] = dr * 2 * kw * S;
+                        else A11[r, c] = dr * 2 * S;
                     }
                 }
 
