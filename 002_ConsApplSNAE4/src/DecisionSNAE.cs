@@ -69,10 +69,10 @@ namespace ConsAppl_SNAE_4
             int n = 4;
             int itmax = 50;
             double eps = 0.0001d;
-            double[] X = new double[4] { 1.0d, 1.0d, 1.0d, 1.0d };
-            double[] fv = new double[4];
-            double[] d = new double[4];
-            double[,] fd = new double[4, 4];
+            double[] X = new double[] { 1.0d, 1.0d, 1.0d, 1.0d };
+            double[] fv = new double[n];
+            double[] d = new double[n];
+            double[,] fd = new double[n, n];
             DecisionSNAE R1 = new DecisionSNAE();
             // Append mode keeps the results of earlier runs in result.txt.
             FileStream F11 = new FileStream("result.txt", FileMode.Append);

@@ -17,7 +17,7 @@ namespace ConsAppl_SCDE
         {
             int n = 9;
             double[] p = { 0, 1, 0.005, 0.0001 };
-            double[] y = new double[9];
+            double[] y = new double[n];
             DecisionSCDE pp = new DecisionSCDE();
             // The harmonic tables must be filled before the first SCDE call, because FCT reads
             // them.
