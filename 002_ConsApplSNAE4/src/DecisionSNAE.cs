@@ -9,40 +9,40 @@ namespace ConsAppl_SNAE_4
         private double[] GAUS(double[,] A, double[] B, double[] X, int n)
         {
             double factor, temp;
-            int permn, permod;
+            int next, pivot;
             // Back substitution starts at row n-2, because row n-1 is solved directly beforehand.
-            int cons = (n - 1) - 1;
+            int start = n - 2;
             int i, j;
             for (int k = 0; k <= (n - 1); k++)
             {
-                permn = k + 1;
-                permod = k;
-                for (i = permn; i < n; i++)
+                next = k + 1;
+                pivot = k;
+                for (i = next; i < n; i++)
                 {
                     // Partial pivoting picks the row with the largest |A[i,k]|. Because the
                     // comparison is strict, the first row wins a tie, and no swap happens when the
                     // diagonal already holds the maximum.
-                    if ((Math.Abs(A[i, k]) - Math.Abs(A[permod, k])) > 0) permod = i;
+                    if ((Math.Abs(A[i, k]) - Math.Abs(A[pivot, k])) > 0) pivot = i;
                 }
-                if ((permod - k) > 0)
+                if ((pivot - k) > 0)
                 {
                     // Columns before k are already zero in both rows, so only columns k onward
                     // need swapping.
                     for (int st = k; st < n; st++)
                     {
                         temp = A[k, st];
-                        A[k, st] = A[permod, st];
-                        A[permod, st] = temp;
+                        A[k, st] = A[pivot, st];
+                        A[pivot, st] = temp;
                     }
                     temp = B[k];
-                    B[k] = B[permod];
-                    B[permod] = temp;
+                    B[k] = B[pivot];
+                    B[pivot] = temp;
                 }
-                for (i = permn; i < n; i++)
+                for (i = next; i < n; i++)
                 {
                     factor = A[i, k] / A[k, k];
                     A[i, k] = 0;
-                    for (int st = permn; st < n; st++)
+                    for (int st = next; st < n; st++)
                     {
                         A[i, st] = A[i, st] - factor * A[k, st];
                     }
@@ -50,7 +50,7 @@ namespace ConsAppl_SNAE_4
                 }
             }
             X[n - 1] = B[n - 1] / A[n - 1, n - 1];
-            for (i = cons; i >= 0; i--)
+            for (i = start; i >= 0; i--)
             {
                 j = i + 1;
                 temp = 0d;
