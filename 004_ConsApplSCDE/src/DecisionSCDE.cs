@@ -113,7 +113,7 @@ namespace ConsAppl_SCDE
             double[] k4 = new double[n]; double[] k5 = new double[n];
 
             double time, tEnd, dv, e3, r, est, c1_9, c1_64, c25_60, c4_60, c1_144, c1_6, c8_360, c4_300, c2_300, c1_12, c1_432, c1_27;
-            int i4, i6;
+            int i4, err;
             int Fl = 1;
 
             time = p[0]; tEnd = p[1]; dv = p[2];
@@ -140,12 +140,12 @@ namespace ConsAppl_SCDE
 
             while (true)
             {
-                // i6 – признак превышения погрешности e3 на шаге,
+                // err – признак превышения погрешности e3 на шаге,
                 // ds – число уравнений, погрешность которых меньше 0.05 * e3.
 
                 int ds = 0; 
                 FCT(state, deriv, time, B1, F0a, F0i, n); 
-                i6 = 0;         
+                err = 0;         
                 for (i4 = 0; i4 < n; i4++)
                 {
                     k1[i4] = dv * deriv[i4]; state[i4] = w[i4] + 2 * k1[i4] * c1_9;
@@ -187,13 +187,13 @@ namespace ConsAppl_SCDE
                     // r is the local error estimate for one equation; any equation over e3 rejects
                     // the step, while ds counts equations with a very small error for growing the
                     // step.
-                    r = Math.Abs(est - 0.24 * k6[i4]); if (r > e3) i6 = 1; else if (r < e3 * 0.05) ds = ds + 1;
+                    r = Math.Abs(est - 0.24 * k6[i4]); if (r > e3) err = 1; else if (r < e3 * 0.05) ds = ds + 1;
                 }
                 time = time + dv * c1_6;
                 // Step rejected: time and state are rolled back to the start of the step and the
                 // step is halved; w[] is not touched, so the retry starts from the last accepted
                 // point.
-                if (i6 == 1) { time = time - dv; for (i4 = 0; i4 < n; i4++) state[i4] = w[i4]; dv = 0.5 * dv; Fl = 1; }
+                if (err == 1) { time = time - dv; for (i4 = 0; i4 < n; i4++) state[i4] = w[i4]; dv = 0.5 * dv; Fl = 1; }
                 else
                 {
                     // The step doubles only when every one of the n equations is below 0.05 * e3,
