@@ -73,7 +73,7 @@ namespace ConsAppl_SNAE_4
             double[] fv = new double[n];
             double[] d = new double[n];
             double[,] fd = new double[n, n];
-            DecisionSNAE R1 = new DecisionSNAE();
+            DecisionSNAE decision = new DecisionSNAE();
             // Append mode keeps the results of earlier runs in result.txt.
             FileStream F11 = new FileStream("result.txt", FileMode.Append);
             StreamWriter F21 = new StreamWriter(F11);
@@ -89,8 +89,8 @@ namespace ConsAppl_SNAE_4
             F21.WriteLine("Результаты решения системы НАУ: ");
             for (int iter = 0; iter < itmax; iter++)
             {
-                R1.Ffv(X, fv);
-                R1.Ffd(X, fd);
+                decision.Ffv(X, fv);
+                decision.Ffd(X, fd);
                 bool converged = true;
                 int j = 0;
                 while (j < n)
@@ -106,7 +106,7 @@ namespace ConsAppl_SNAE_4
                 }
                 // Once converged, the remaining iterations neither change X nor write anything.
                 if (converged) continue;
-                R1.GAUS(fd, fv, d, n);
+                decision.GAUS(fd, fv, d, n);
                 for (int q = 0; q < n; q++)
                 {
                     X[q] = X[q] + d[q];

@@ -16,9 +16,9 @@ namespace ConsAppl_SCDE_2
             // Initial displacement and velocity; SCDE also overwrites w with each accepted state.
             double[] w = { 10.0, 0.0 };
 
-            DecisionSCDE D = new DecisionSCDE();
+            DecisionSCDE decision = new DecisionSCDE();
 
-            D.SCDE(p, w, n);
+            decision.SCDE(p, w, n);
         }// Main
 
         private void	SCDE(double[] p, double[] w, int n)

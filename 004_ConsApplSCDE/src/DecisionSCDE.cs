@@ -18,10 +18,10 @@ namespace ConsAppl_SCDE
             int n = 9;
             double[] p = { 0, 1, 0.005, 0.0001 };
             double[] y = new double[n];
-            DecisionSCDE pp = new DecisionSCDE();
+            DecisionSCDE decision = new DecisionSCDE();
             // The harmonic tables must be filled before the first SCDE call, because FCT reads
             // them.
-            pp.SinCos();
+            decision.SinCos();
             double B1 = 0, F0a = 0, F0i = 0;
             for (int k = 0; k < 100; k++)
             {
@@ -35,7 +35,7 @@ namespace ConsAppl_SCDE
                 // B1 is swept from 0.1 to 10.0 in steps of 0.1; accumulating the step causes small
                 // floating-point drift.
                 B1 += 0.1;
-                pp.SCDE(p, y, B1, F0a, F0i, n);
+                decision.SCDE(p, y, B1, F0a, F0i, n);
             }
         
             // Реузльтаты записываются в файл result.txt        
