@@ -294,9 +294,9 @@ namespace ConsAppl_SCDE
                     for (int c = 3; c < 9; c++)
                     {
                         double sg = (c % 2 == 0) ? -1.0 : 1.0;
-                        // Sign alternates with the column: even columns 4, 6, 8 (cos4, cos6 and
-                        // the row 2 harmonic sin3 on the y side) take -1, odd columns take +1,
-                        // matching the minus signs on y[4], y[6], y[8] in w.
+                        // Sign alternates with the column: even columns 4, 6, 8 (the sin3, sin5 and
+                        // sin7 terms) take -1, odd columns take +1, matching the minus signs on y[4],
+                        // y[6], y[8] in w.
                         v[r, c][i] = sg * df * harm[c - 2][i];
                     }
                 }
